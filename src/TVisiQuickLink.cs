@@ -142,11 +142,14 @@ namespace Test_CS {
             // Repeated connects keep the existing link and report success.
             if (FVqDde32 != null) return 0;
 
-            FVqDde32 = new TVqDde32();
+            // var
+            TVqDde32 iVqDde32 = new TVqDde32();
 
-            // FVqDde32 is set before init, so after a failed init Connected() still reports true
-            // and later calls do not retry init.
-            return FVqDde32.VISIINIT2W("", IntPtr.Zero, PrevWnd);
+            // The new link is kept only when init returned 0, so after a failed init Connected()
+            // reports false and a later call retries init.
+            int fResult = iVqDde32.VISIINIT2W("", IntPtr.Zero, PrevWnd);
+            if (fResult == 0) FVqDde32 = iVqDde32;
+            return fResult;
 
         }
 
