@@ -135,13 +135,15 @@ static int command(char *cmd) {
         list_photos(patid, strcmp(name, "selectimages") ? field(201) : NULL);
     } else if (strcmp(name, "searchtstatus") == 0) {
         unsigned int mask = 0;
-        int teeth[64], n;
+        int teeth[64], n, q, d;
         for (int i = 0; i < nphotos; i++) {
             if (strcmp(photos[i].patid, patid)) continue;
             n = read_teeth(photos[i].tpos, teeth, 64);
-            for (int j = 0; j < n; j++)
-                if (teeth[j] / 10 >= 1 && teeth[j] / 10 <= 4 && teeth[j] % 10 >= 1 && teeth[j] % 10 <= 8)
-                    mask |= 1u << ((teeth[j] / 10 - 1) * 8 + teeth[j] % 10 - 1);
+            for (int j = 0; j < n; j++) {
+                q = teeth[j] / 10;
+                d = teeth[j] % 10;
+                if (q >= 1 && q <= 4 && d >= 1 && d <= 8) mask |= 1u << ((q - 1) * 8 + d - 1);
+            }
         }
         snprintf(reply, sizeof reply, "%u", mask);
     } else {
