@@ -127,6 +127,13 @@ namespace Test_CS {
         private TVqDde32 FVqDde32 = null;
 
         /// <summary>
+        /// The value with FldSep and FldCodeSep replaced by spaces, so it cannot split its field.
+        /// </summary>
+        static String FldValue(String Value) {
+            return (Value ?? "").Replace(FldSep, ' ').Replace(FldCodeSep, ' ');
+        }
+
+        /// <summary>
         /// The finalizer runs on the finalizer thread, so VISI_EXIT may be called there rather than
         /// on the UI thread that connected.
         /// </summary>
@@ -179,13 +186,13 @@ namespace Test_CS {
             }
 
             // Fields are "code~value" pairs joined by '|', with codes matching the constants above
-            // (100 PatIdFld, 10 FlagsFld, 11 Index1Fld). A value containing '~' or '|' would split
-            // its field, and the birth date uses the current culture's short date pattern.
-            iCmd = string.Format("%VQCMD%={0}|100~{1}|101~{2}|102~{3}|103~{4}|104~{5}|105~{6}|106~{7}|107~{8}|108~{9}|109~{10}|110~{11}|111~{12}|112~{13}|116~{14}|10~{15}|11~{16}", s, PatID, FirstName, LastName, DateOfBirth.ToString("d"), Gender, Street, Zip, City, Country, Phone, Fax, Email, Notes, Diagnose, Flags, Index);
+            // (100 PatIdFld, 10 FlagsFld, 11 Index1Fld). A '~' or '|' in a value is sent as a space,
+            // and the birth date uses the current culture's short date pattern.
+            iCmd = string.Format("%VQCMD%={0}|100~{1}|101~{2}|102~{3}|103~{4}|104~{5}|105~{6}|106~{7}|107~{8}|108~{9}|109~{10}|110~{11}|111~{12}|112~{13}|116~{14}|10~{15}|11~{16}", s, FldValue(PatID), FldValue(FirstName), FldValue(LastName), DateOfBirth.ToString("d"), FldValue(Gender), FldValue(Street), FldValue(Zip), FldValue(City), FldValue(Country), FldValue(Phone), FldValue(Fax), FldValue(Email), FldValue(Notes), FldValue(Diagnose), Flags, Index);
             if (NewPhoto) {
                 // Only a photo session sends the 201 field and field 600; a patient session leaves
                 // them out.
-                iCmd += string.Format("|201~{0}|600~{1}", TPos, XrayBtnIndex);
+                iCmd += string.Format("|201~{0}|600~{1}", FldValue(TPos), XrayBtnIndex);
             }
             fResult = FVqDde32.VISICOMMAND(iCmd);
             if (fResult != 0) MessageBox.Show("Error in the VisiQuick link: " + FVqDde32.VISIGETERRORSTR(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -201,7 +208,7 @@ namespace Test_CS {
             if (fResult != 0) return fResult;
 
 
-            iCmd = string.Format("%VQCMD%=newpat|100~{0}|101~{1}|102~{2}|103~{3}", PatID, FirstName, LastName, DateOfBirth.ToString("d"));
+            iCmd = string.Format("%VQCMD%=newpat|100~{0}|101~{1}|102~{2}|103~{3}", FldValue(PatID), FldValue(FirstName), FldValue(LastName), DateOfBirth.ToString("d"));
             fResult = FVqDde32.VISICOMMAND(iCmd);
             if (fResult != 0) MessageBox.Show("Error in the VisiQuick link: " + FVqDde32.VISIGETERRORSTR(), "Error", MessageBoxButtons.OK, MessageBoxIcon.Error);
 
@@ -216,7 +223,7 @@ namespace Test_CS {
             if (fResult != 0) return fResult;
 
 
-            iCmd = string.Format("%VQCMD%=searchphotos|100~{0}|10~{1}|11~{2}|201~{3}", PatID, Flags, Index, Elm);
+            iCmd = string.Format("%VQCMD%=searchphotos|100~{0}|10~{1}|11~{2}|201~{3}", FldValue(PatID), Flags, Index, FldValue(Elm));
             fResult = FVqDde32.VISICOMMAND(iCmd);
             // On success the reply text comes back through the error-string call, so Rt is only
             // filled when the command returned 0.
@@ -234,7 +241,7 @@ namespace Test_CS {
             if (fResult != 0) return fResult;
 
 
-            iCmd = string.Format("%VQCMD%=searchphotoids|100~{0}|10~{1}|11~{2}|201~{3}", PatID, Flags, Index, Elm);
+            iCmd = string.Format("%VQCMD%=searchphotoids|100~{0}|10~{1}|11~{2}|201~{3}", FldValue(PatID), Flags, Index, FldValue(Elm));
             fResult = FVqDde32.VISICOMMAND(iCmd);
             if (fResult == 0) Rt = FVqDde32.VISIGETERRORSTR();
 
@@ -253,7 +260,7 @@ namespace Test_CS {
             if (!this.Connected()) return Rt;
 
             // The index field is always 1 here.
-            iCmd = string.Format("%VQCMD%=searchtstatus|100~{0}|11~{1}", PatID, 1);
+            iCmd = string.Format("%VQCMD%=searchtstatus|100~{0}|11~{1}", FldValue(PatID), 1);
             fResult = FVqDde32.VISICOMMAND(iCmd);
             if (fResult == 0) Rt = FVqDde32.VISIGETERRORSTR();
 
@@ -273,7 +280,7 @@ namespace Test_CS {
             // Flags 3 is gii_paintrectdc, Arg1 carries the window handle, Arg2 and Arg3 are zero,
             // and Arg4 and Arg5 both carry the number 100 (PatIdFld); the photo id goes in field
             // 201.
-            iCmd = string.Format("%VQCMD%=getimage|100~{0}|10~{1}|11~{2}|12~{3}|13~{4}|14~{5}|15~{6}|16~{7}|201~{8}", PatID, 3, Index, Wnd, 0, 0, PatIdFld, PatIdFld, PhID);
+            iCmd = string.Format("%VQCMD%=getimage|100~{0}|10~{1}|11~{2}|12~{3}|13~{4}|14~{5}|15~{6}|16~{7}|201~{8}", FldValue(PatID), 3, Index, Wnd, 0, 0, PatIdFld, PatIdFld, FldValue(PhID));
             Result = FVqDde32.VISICOMMAND(iCmd);
             if (Result != 0) iCmd = FVqDde32.VISIGETERRORSTR();
 
@@ -290,7 +297,7 @@ namespace Test_CS {
 
             // The rectangle is sent as left, top, right, bottom in fields 12 to 16 after the
             // window handle, e.g. a 10,20 origin with size 100x50 sends 10, 20, 110, 70.
-            iCmd = string.Format("%VQCMD%=getimage|100~{0}|10~{1}|11~{2}|12~{3}|13~{4}|14~{5}|15~{6}|16~{7}|201~{8}", PatID, Flags, Index, Wnd, rect.Left, rect.Top, rect.Right, rect.Bottom, Elm);
+            iCmd = string.Format("%VQCMD%=getimage|100~{0}|10~{1}|11~{2}|12~{3}|13~{4}|14~{5}|15~{6}|16~{7}|201~{8}", FldValue(PatID), Flags, Index, Wnd, rect.Left, rect.Top, rect.Right, rect.Bottom, FldValue(Elm));
             Result = FVqDde32.VISICOMMAND(iCmd);
             if (Result != 0) iCmd = FVqDde32.VISIGETERRORSTR();
 
@@ -305,7 +312,7 @@ namespace Test_CS {
             if (!this.Connected()) return Result;
 
 
-            iCmd = string.Format("%VQCMD%=selectimages|100~{0}|10~{1}|11~{2}|12~{3}|13~{4}", PatID, Flags, Index, Wnd, Msg);
+            iCmd = string.Format("%VQCMD%=selectimages|100~{0}|10~{1}|11~{2}|12~{3}|13~{4}", FldValue(PatID), Flags, Index, Wnd, FldValue(Msg));
             Result = FVqDde32.VISICOMMAND(iCmd);
             if (Result != 0) iCmd = FVqDde32.VISIGETERRORSTR();
 

@@ -20,16 +20,16 @@ namespace Test_CS {
         public static extern int VISI_COMMAND(String Cmd);
         // basic error..
 
+        // The returned text stays owned by the DLL, so it is copied and never freed here.
         [DllImport(@"vqdde32.dll", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.StdCall)]
-        [return: MarshalAs(UnmanagedType.LPStr)]
-        public static extern String VISI_GETERRORSTR();
+        public static extern IntPtr VISI_GETERRORSTR();
 
         /// <summary>
         /// After a successful command this same call is also used to read back the command's result
         /// text, not only an error message.
         /// </summary>
         internal String VISIGETERRORSTR() {
-            return VISI_GETERRORSTR(); ;
+            return Marshal.PtrToStringAnsi(VISI_GETERRORSTR());
         }
 
         internal int VISICOMMAND(String Cmd) {

@@ -51,6 +51,9 @@ namespace Test_CS {
         public void VqStartNewPhotoIsFoundByTooth() {
             Assert.Equal(0, StartPhoto("photo-1", "11 12", TVisiQuickLink.nphi_acqxray, 0));
             Assert.Equal("1", Search("photo-1", "12"));
+            // A '|' between the tooth positions stays within the tooth field.
+            Assert.Equal(0, StartPhoto("photo-2", "21|22", TVisiQuickLink.nphi_acqxray, 0));
+            Assert.Equal("1", Search("photo-2", "22"));
         }
 
         [Fact]

@@ -179,7 +179,7 @@ int VISI_COMMAND(const char *cmd) {
     return result;
 }
 
-/* a fresh copy: the caller's marshaller frees the returned pointer */
+/* the link's own buffer, valid until the next command; the caller must not free it */
 char *VISI_GETERRORSTR(void) {
-    return strdup(reply);
+    return reply;
 }
