@@ -328,7 +328,7 @@ namespace Test_CS {
             Rt = "";
             if (!this.Connected()) return Result;
 
-            iCmd = string.Format("%VQCMD%=getxrayinfo");
+            iCmd = "%VQCMD%=getxrayinfo";
             Result = FVqDde32.VISICOMMAND(iCmd);
             // The X-ray info text arrives through the error-string call and is only read when the
             // command succeeded.
